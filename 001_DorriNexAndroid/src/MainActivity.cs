@@ -71,8 +71,8 @@ namespace DorriNex.Android
 			{
 				if (OBDELIAConnectivity.IsNetworkConencted()){
 					Preferences.LoadPreferences();	
-					CheckNetworkConnection(true);
 				}
+				CheckNetworkConnection(true);
             };
 
             if (Intent.Extras != null)
@@ -187,7 +187,7 @@ namespace DorriNex.Android
 				url,
                 true, //IS INTERNET CONNECT
 				FindViewById<WebView>(Resource.Id.webView1), //web view ID
-                OBDELIAWebView.BrowserType.InternalApp,
+                OBDELIAWebView.BrowserType.Main,
                 //BrowserType
                 new GarraBexJSBridge(this), //js bridge class
 				FindViewById<LinearLayout>(Resource.Id.web_view_layout), //WebBrowser Layout ID
@@ -311,13 +311,13 @@ namespace DorriNex.Android
         void SendRegistrationToServer(string token)
         {
             Log.Debug("Registering the token to the server for push notifications: ", token);
-			AzurePush.SendRegistrationAsync(token, Telephony.TelephonyId(this));
+			AzurePush.SendRegistrationAsync(token, Telephony.TelephonyId(this), 0);
         }
 
         public static void SendRegistrationToAppServer(string deviceID)
         {
             Log.Debug("Registering the token to the server for push notifications: ", Firebase.Iid.FirebaseInstanceId.Instance.Token);
-			AzurePush.SendRegistrationAsync(Firebase.Iid.FirebaseInstanceId.Instance.Token, deviceID);
+			AzurePush.SendRegistrationAsync(Firebase.Iid.FirebaseInstanceId.Instance.Token, deviceID, 0);
         }
 
     }
@@ -363,7 +363,7 @@ namespace DorriNex.Android
 			var intent = new Intent(this, typeof(MainActivity));
 			intent.AddFlags(ActivityFlags.ClearTop);
 
-			var isOffer = obdeliaExtraJson.Get("pmid") == "true";
+			var isOffer = obdeliaExtraJson.Get("redirectToOffers") == "true";
 
 			var bundle = new Bundle();
 			bundle.PutString("pushpage", obdeliaExtraJson.Get("pmid"));

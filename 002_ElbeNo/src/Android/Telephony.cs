@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Android.Content;
 using Android.Provider;
-using Android.Telephony;
 using Plugin.DeviceInfo;
 
 namespace ElbeNo.Android

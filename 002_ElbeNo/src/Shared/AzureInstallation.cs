@@ -32,7 +32,7 @@ namespace ElbeNo.Shared
 				AppVersion = Preferences.XamarinAppVersionDescription + " (" + Preferences.XamarinAppVersionCode.ToString() + ")"
 			};
 
-			var jsonSend = ServiceStack.Text.StringExtensions.ToJson(obj);
+			var jsonSend = ServiceStack.StringExtensions.ToJson(obj);
 			Console.Out.WriteLine(jsonSend);
 			await AzureHttpClient.PostAsync(new HttpPostData() { endpoint = Endpoint.CreateInstallation, json = jsonSend });
 

@@ -13,7 +13,7 @@ namespace ElbeNo.Shared
         //BADGES
         public static async Task<int> GetBadgeCountAsync()
         {
-			var jsonSend = ServiceStack.Text.StringExtensions.ToJson(new
+			var jsonSend = ServiceStack.StringExtensions.ToJson(new
 			{
                 deviceId = Preferences.appCommunicationTokens.device.deviceId,
 			    userId = Preferences.appCommunicationTokens.authData.PlayerId
@@ -32,7 +32,7 @@ namespace ElbeNo.Shared
         //Update Push Viewed
         public static async Task<int> UpdatePushViewedAsync(string pushid)
         {
-            var jsonSend = ServiceStack.Text.StringExtensions.ToJson(new
+            var jsonSend = ServiceStack.StringExtensions.ToJson(new
             {
                 deviceId = Preferences.appCommunicationTokens.device.deviceId,
                 pushId = pushid
@@ -61,7 +61,7 @@ namespace ElbeNo.Shared
                     AppVersion = Preferences.XamarinAppVersionDescription + " (" + Preferences.XamarinAppVersionCode.ToString() + ")"
                 };
 
-                var jsonSend = ServiceStack.Text.StringExtensions.ToJson(obj);
+                var jsonSend = ServiceStack.StringExtensions.ToJson(obj);
                 
 
 				Console.Out.WriteLine(jsonSend);
@@ -72,7 +72,7 @@ namespace ElbeNo.Shared
 				}
 				else
 				{
-                    var serializedReponse = ServiceStack.Text.StringExtensions.FromJson<OBDELIAAzurePush.AzureHubRegistration>(jsonResponse);
+                    var serializedReponse = ServiceStack.StringExtensions.FromJson<OBDELIAAzurePush.AzureHubRegistration>(jsonResponse);
 					Console.WriteLine("Push Registration Success! " + serializedReponse.RegistrationId);
 					// Persists the server's registration id with the handle. A non-empty id marks
 					// push as enabled.

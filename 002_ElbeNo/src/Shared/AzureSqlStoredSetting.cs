@@ -1,5 +1,4 @@
 using System;
-using Org.Json;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -20,7 +19,7 @@ namespace ElbeNo.Shared
 		/// </summary>
 		public static async Task<object> FindByKeyName(string key, SqlStoredSettingObjectType objectType)
 		{
-            var serializedObject = ServiceStack.Text.StringExtensions.ToJson(
+            var serializedObject = ServiceStack.StringExtensions.ToJson(
                 new
             {
                 keyString = key,

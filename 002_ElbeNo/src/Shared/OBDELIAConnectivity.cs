@@ -1,5 +1,4 @@
 using Plugin.Connectivity;
-using Plugin.Connectivity.Abstractions;
 using ElbeNo.Android;
 
 namespace ElbeNo.Shared

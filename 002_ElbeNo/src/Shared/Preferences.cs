@@ -633,7 +633,7 @@ namespace ElbeNo.Shared {
 
             if (GAService.GetGASInstance() == null)
             {
-                GAService.GetGASInstance().Initialize_NativeGAS(REACH_CONFIG.GoogleAnalyticsCode, MainActivitySettings.activityContext);
+                GAService.GetGASInstance().Initialize_NativeGAS(REACH_CONFIG.GoogleAnalytics.Code, MainActivitySettings.activityContext);
             }
 
             

@@ -19,8 +19,6 @@ using Android.Graphics;
 using Android.Widget;
 using Javax.Crypto;
 using Java.Lang;
-using Java.Math;
-using Android.Support.V4.Graphics;
 
 namespace ElbeNo.Android.Libraries.TouchID
 {
