@@ -217,11 +217,9 @@ namespace Android.App
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
             Name = name;
         }
 
-        public string Id { get; }
         public string Name { get; }
         public string Description { get; set; }
     }

@@ -346,7 +346,6 @@ namespace Android.Content.PM
 
     public class ResolveInfo
     {
-        public string PackageName { get; set; }
     }
 
     public class PackageManager
@@ -373,7 +372,7 @@ namespace Android.Content.PM
 
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
         {
-            return Phone.Current.OtherApps.Where(app => app.Value != null && app.Value == intent.Data?.Scheme).Select(app => new ResolveInfo { PackageName = app.Key }).ToList();
+            return Phone.Current.OtherApps.Where(app => app.Value != null && app.Value == intent.Data?.Scheme).Select(app => new ResolveInfo()).ToList();
         }
     }
 }

@@ -157,7 +157,6 @@ namespace Android.Security.Keystore
     public class KeyGenParameterSpec
     {
         internal string Alias;
-        internal bool UserAuthenticationRequired;
 
         public class Builder
         {
@@ -170,7 +169,7 @@ namespace Android.Security.Keystore
 
             public Builder SetBlockModes(params string[] blockModes) { return this; }
             public Builder SetEncryptionPaddings(params string[] paddings) { return this; }
-            public Builder SetUserAuthenticationRequired(bool required) { spec.UserAuthenticationRequired = required; return this; }
+            public Builder SetUserAuthenticationRequired(bool required) { return this; }
 
             public KeyGenParameterSpec Build()
             {

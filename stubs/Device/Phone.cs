@@ -32,7 +32,7 @@ namespace Device
         public string Model = "Pixel", Version = "9";
 
         internal readonly string Folder;
-        internal string AppFolder, Package, VersionName, Label, DataDir, Token, Clipboard;
+        internal string AppFolder, Package, VersionName, Label, DataDir, Token;
         internal int VersionCode;
         internal readonly List<string> Permissions = new List<string>();
         internal readonly Dictionary<string, string> OtherApps = new Dictionary<string, string>();

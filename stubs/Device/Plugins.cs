@@ -144,7 +144,6 @@ namespace Xamarin.Essentials
     {
         public static Task SetTextAsync(string text)
         {
-            Phone.Current.Clipboard = text;
             Phone.Current.Report("clipboard: " + text);
             return Task.CompletedTask;
         }

@@ -7,6 +7,7 @@ using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using Android.OS;
+using ServiceStack.Text;
 using ServiceStack;
 using System.Collections.Generic;
 using ElbeNo.Shared;

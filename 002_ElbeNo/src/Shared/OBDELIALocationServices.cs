@@ -2,6 +2,7 @@ using System;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using ElbeNo.Android;
+using ServiceStack.Text;
 using ServiceStack;
 
 namespace ElbeNo.Shared
