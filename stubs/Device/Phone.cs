@@ -216,7 +216,7 @@ namespace Device
                 case "pause": RunOnMain(() => { Top?.PerformPause(); Top?.PerformStop(); Report("screen: home"); }); break;
                 case "resume": RunOnMain(Launch); break;
                 case "network": Network = arg == "on"; Report("network: " + arg); break;
-                case "broadcast": RunOnMain(() => Application.SendBroadcast(new Intent(ElbeNoAction).PutExtra(arg, true))); break;
+                case "broadcast": RunOnMain(() => Application.SendBroadcast(new Intent(GarraBexAction).PutExtra(arg, true))); break;
                 case "push": RunOnWorker(() => Push(words.Skip(1))); break;
                 case "token": RunOnWorker(NewToken); break;
                 case "notifications": foreach (var n in Shade) Report("notification " + n.Key.ToString("x8") + ": " + n.Value); break;
@@ -232,7 +232,7 @@ namespace Device
                 return Log.GetRange(from, Log.Count - from);
         }
 
-        const string ElbeNoAction = "com.service.obdelia.GarraBex";
+        const string GarraBexAction = "com.service.obdelia.GarraBex";
 
         static List<string> Split(string command)
         {
