@@ -290,7 +290,7 @@ namespace Device
 
         void Create(Type type, Intent intent)
         {
-            if ((intent.Flags & ActivityFlags.ClearTop) != 0 && Stack.Any(a => a.GetType() == type))
+            if ((intent.Flags & ActivityFlags.ClearTop) != 0)
                 while (Stack.Any(a => a.GetType() == type))
                     Destroy(Top);
             var below = Top;
