@@ -142,14 +142,14 @@ namespace DorriNex.Android
 				page = "/tab/offers/null/null/" + cmsPushId;
 				Task.Run(async () => {
 					await AzurePush.UpdatePushViewedAsync(cmsPushId);
-				}).Wait();
+				});
 			} 
             else if (!string.IsNullOrEmpty(cmsPushId))
             {
                 page = "/tab/push/" + cmsPushId;
 				Task.Run(async () => {
 					await AzurePush.UpdatePushViewedAsync(cmsPushId);
-				}).Wait();
+				});
             }
             CreateWebView(page);
 
@@ -374,7 +374,10 @@ namespace DorriNex.Android
 			{
 				intent.PutExtra(key, data[key]);
 			}
-			var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
+			// Each push gets its own request code, so that its notification opens its own page.
+			var pmid = obdeliaExtraJson.Get("pmid");
+			var notificationId = pmid == null ? MainActivity.NOTIFICATION_ID : int.Parse(pmid.Substring(pmid.Length - 8, 8), System.Globalization.NumberStyles.HexNumber);
+			var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot);
 
 			var notificationBuilder = new NotificationCompat.Builder(this, MainActivity.CHANNEL_ID)
 										 .SetContentTitle(title)
@@ -389,7 +392,7 @@ namespace DorriNex.Android
 
 			NotificationManagerCompat notificationManager = NotificationManagerCompat.From(this);
 
-			notificationManager.Notify(int.Parse(obdeliaExtraJson.Get("pmid").Substring(obdeliaExtraJson.Get("pmid").Length - 8, 8), System.Globalization.NumberStyles.HexNumber), notificationBuilder.Build());
+			notificationManager.Notify(notificationId, notificationBuilder.Build());
 		}
 	}
 }

@@ -258,10 +258,29 @@ namespace Android.App
     public class PendingIntent
     {
         internal Intent Intent;
+        int requestCode;
+        PendingIntentFlags flags;
 
+        // As on Android: while one with the same request code, flags and an intent that differs only in its extras
+        // is alive, that one is handed back as it was made.
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent { Intent = intent };
+            var alive = Phone.Current.PendingIntents;
+            var pending = alive.FirstOrDefault(p => p.requestCode == requestCode && p.flags == flags && p.Intent.FilterEquals(intent));
+            if (pending == null)
+                alive.Add(pending = new PendingIntent { Intent = intent, requestCode = requestCode, flags = flags });
+            return pending;
+        }
+
+        // A one-shot one is cancelled once sent, and a cancelled one starts nothing.
+        internal void Send()
+        {
+            var alive = Phone.Current.PendingIntents;
+            if (!alive.Contains(this))
+                return;
+            if ((flags & PendingIntentFlags.OneShot) != 0)
+                alive.Remove(this);
+            Phone.Current.StartActivity(Intent);
         }
     }
 }

@@ -195,6 +195,11 @@ namespace Android.Content
             return new Intent("android.intent.action.CHOOSER").PutExtra("android.intent.extra.TITLE", title).PutExtra("android.intent.extra.INTENT", target);
         }
 
+        internal bool FilterEquals(Intent other)
+        {
+            return Action == other.Action && Component == other.Component && Package == other.Package && Type == other.Type && Data?.ToString() == other.Data?.ToString();
+        }
+
         public override string ToString()
         {
             var parts = new List<string> { Action ?? Component?.Name };

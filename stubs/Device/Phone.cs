@@ -40,6 +40,7 @@ namespace Device
         internal readonly List<Activity> Stack = new List<Activity>();
         internal readonly List<(BroadcastReceiver receiver, IntentFilter filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
         internal readonly Dictionary<int, Notification> Shade = new Dictionary<int, Notification>();
+        internal readonly List<PendingIntent> PendingIntents = new List<PendingIntent>();
         internal DialogFragment Dialog;
         internal Action<bool> Finger;
         internal readonly Plugin.Geolocator.Geolocator Geolocator = new Plugin.Geolocator.Geolocator();
@@ -392,7 +393,7 @@ namespace Device
             }
             if (notification.AutoCancel)
                 Shade.Remove(id);
-            StartActivity(notification.ContentIntent.Intent);
+            notification.ContentIntent.Send();
         }
 
         void ShowPreferences()

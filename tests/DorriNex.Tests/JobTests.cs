@@ -74,6 +74,8 @@ namespace DorriNex.Tests
         {
             using var app = new AppOnPhone();
             app.Run(Hello);
+            app.Run("push title=Next msg=Later OBDELIAExtra={\"pmid\":\"5f0c1d2e3a4b5c6e\"}");
+            Assert.Contains(Page("/tab/push/5f0c1d2e3a4b5c6e"), app.Run("open-notification 3a4b5c6e"));
             Assert.Contains(Page("/tab/push/5f0c1d2e3a4b5c6d"), app.Run("open-notification 3a4b5c6d"));
             Assert.Contains(app.Rest.Log, l => l.StartsWith("UpdatePushViewed property 1 push 5f0c1d2e3a4b5c6d ") && l.EndsWith(" -> 1"));
         }
@@ -128,6 +130,7 @@ namespace DorriNex.Tests
             Assert.Contains("notification 3a4b5c6d: Hello / World", app.Run(Hello));
             Assert.Contains("notification 3a4b5c6d cancelled", app.Run("js RemoveNotification 5f0c1d2e3a4b5c6d"));
             Assert.Empty(app.Run("notifications"));
+            Assert.Contains("notification 00000064: Hi / News", app.Run("push title=Hi msg=News"));
         }
 
         // Job 6
