@@ -95,14 +95,21 @@ namespace DorriNex.Android
             }
 
             receiver = new OBDELIAServiceReceiver();
-            this.RegisterReceiver(receiver, new IntentFilter("com.service.obdelia.GarraBex"));
+            // Not exported: only the app's own broadcasts reach the receiver (the overload with flags is there from API 26).
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+                this.RegisterReceiver(receiver, new IntentFilter("com.service.obdelia.GarraBex"), ReceiverFlags.NotExported);
+            else
+                this.RegisterReceiver(receiver, new IntentFilter("com.service.obdelia.GarraBex"));
 
 			FATracking.FATrackEvent("app_open");
 		}
 
         protected override void OnResume()
         {
-            this.RegisterReceiver(receiver, new IntentFilter("com.service.obdelia.GarraBex"));
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+                this.RegisterReceiver(receiver, new IntentFilter("com.service.obdelia.GarraBex"), ReceiverFlags.NotExported);
+            else
+                this.RegisterReceiver(receiver, new IntentFilter("com.service.obdelia.GarraBex"));
             System.Console.WriteLine("App Resuming...");
             base.OnResume();
 			OBDELIAWebView.FireEvent("OnAppResume", "");

@@ -67,6 +67,12 @@ namespace Android.Content
             return null;
         }
 
+        // Every broadcast on this phone comes from the app itself, so a receiver that is not exported hears them all.
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ReceiverFlags flags)
+        {
+            return RegisterReceiver(receiver, filter);
+        }
+
         public void UnregisterReceiver(BroadcastReceiver receiver)
         {
             if (Phone.Current.Receivers.RemoveAll(r => r.receiver == receiver) == 0)
@@ -82,6 +88,19 @@ namespace Android.Content
     public enum FileCreationMode
     {
         Private = 0,
+    }
+
+    [Flags]
+    public enum ReceiverFlags
+    {
+        NotExported = 0x4,
+    }
+
+    public class ActivityNotFoundException : Java.Lang.Throwable
+    {
+        public ActivityNotFoundException(string message) : base(message)
+        {
+        }
     }
 
     [Flags]
@@ -230,6 +249,7 @@ namespace Android.Content
     public class BroadcastReceiverAttribute : Attribute
     {
         public bool Enabled { get; set; }
+        public bool Exported { get; set; }
     }
 
     public interface ISharedPreferences

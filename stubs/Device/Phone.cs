@@ -27,7 +27,7 @@ namespace Device
         internal static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
 
         public readonly List<string> Log = new List<string>();
-        public bool Network = true, Gps = true, PlayServices = true, FingerprintHardware = true, KeyguardSecure = true, FingerEnrolled = true;
+        public bool Network = true, Gps = true, PlayServices = true, FingerprintHardware = true, KeyguardSecure = true, FingerEnrolled = true, PdfViewer = true;
         public TimeZoneInfo TimeZone = TimeZoneInfo.Local;
         public string Model = "Pixel", Version = "9";
 
@@ -283,6 +283,8 @@ namespace Device
         internal void StartActivity(Intent intent)
         {
             var type = components.FirstOrDefault(t => t == intent.Component && typeof(Activity).IsAssignableFrom(t));
+            if (type == null && intent.Type == "application/pdf" && !PdfViewer)
+                throw new ActivityNotFoundException("No Activity found to handle " + intent);
             if (type == null)
                 Report("intent: " + intent);
             else

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Device;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -31,8 +32,9 @@ namespace DorriNex.Tests
             }
             Rest = new RestService.RestService(data);
             Phone = new Phone(Folder) { Network = online, Proxy = Rest.Url };
-            // A new process: the billing connection is the only static that a test's app sets and reads.
+            // A new process: the billing connection and the analytics tracker are the statics that a test's app sets and reads.
             ElbeNo.Android.JSBridge.inAppBillingServiceConnection = null;
+            typeof(ElbeNo.Android.GAService).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Phone.Install(app, typeof(DorriNex.Android.MainActivity).Assembly, typeof(ElbeNo.Android.JSBridge).Assembly);
             Phone.Start();
         }

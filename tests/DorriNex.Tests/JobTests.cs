@@ -36,7 +36,7 @@ namespace DorriNex.Tests
                 Assert.Contains(app.Rest.Log, l => l.StartsWith("GetSqlStoredSetting " + key + " "));
             Assert.Contains(Page("/tab/home"), app.Phone.Log);
             Assert.Contains(Receiver, app.Phone.Log);
-            Assert.Contains(app.Phone.Log, l => l.StartsWith("analytics: firebase app_open {app_name=ElbeNo.Android.MainApplication, device_id="));
+            Assert.Contains(app.Phone.Log, l => l.StartsWith("analytics: firebase app_open {app_name=DorriNex, device_id="));
             Assert.Contains(Tracker, app.Phone.Log);
             Assert.Contains("\"newVersionData\":{\"newDownloadAvailable\":true,\"newMandatoryVersionAvailable\":false,\"downloadUrl\":\"\",\"newPrivacyPolicyAvailable\":true,\"privacyPolicyUrl\":\"https://www.dorrinex.invalid/privacy\",\"termsAndConditionsUrl\":\"https://www.dorrinex.invalid/terms\",\"privacyPolicyVersion\":2,\"socialGamesToggle\":true}", Prefs(app));
         }
@@ -188,6 +188,8 @@ namespace DorriNex.Tests
             Assert.Contains("screen: InAppBrowserActivity", app.Run("js OpenGooglePackage com.game other://open https://www.example.com/game"));
             app.Run("back");
             Assert.Contains("intent: android.intent.action.MAIN package=com.game", app.Run("js OpenGooglePackage com.game \"\" \"\""));
+            app.Phone.PdfViewer = false;
+            Assert.Contains("toast: No app on this phone can open PDF files.", app.Run("js ShowOutsideAppPdfViewer https://www.example.com/x.pdf"));
         }
 
         // Job 9
@@ -200,10 +202,15 @@ namespace DorriNex.Tests
             Assert.Contains(hit + "event &ec=Authorization &ea=login", app.Run("js trackEventAnalytics Authorization login"));
             Assert.Empty(app.Run("js trackEventAnalytics Weird login"));
             Assert.Contains(hit + "exception &exd=boom &exf=1", app.Run("js trackExceptionAnalytics boom true"));
-            Assert.Contains(app.Run("js FATrackEventWithParams page_view screen home"), l => l.StartsWith("analytics: firebase page_view {app_name=ElbeNo.Android.MainApplication, device_id=") && l.EndsWith(", screen=home}"));
+            Assert.Contains(app.Run("js FATrackEventWithParams page_view screen home"), l => l.StartsWith("analytics: firebase page_view {app_name=DorriNex, device_id=") && l.EndsWith(", screen=home}"));
             Assert.Contains("analytics: firebase dropped event with invalid name 'bad-name'", app.Run("js FATrackExceptionWithParams bad-name screen home"));
             app.Run("network off");
             Assert.Empty(app.Run("js trackPageAnalytics away"));
+            using var offline = new AppOnPhone(online: false);
+            offline.Run("network on");
+            var page = offline.Run("js trackPageAnalytics home");
+            Assert.Contains(Tracker, page);
+            Assert.Contains(hit + "screenview", page);
         }
 
         // Job 10
@@ -231,6 +238,8 @@ namespace DorriNex.Tests
             Assert.Contains("web: javascript:MtDroid.App.fireEvent('UpdateGeolocation', {\"Latitude\":53.55,\"Longitude\":9.99,\"IsGeolocationEnabled\":true});", app.Run("location 53.55 9.99"));
             app.Run("js GeoStopListening");
             Assert.Empty(app.Run("location 53.56 9.98"));
+            app.Run("js GeoStartListening");
+            Assert.Single(app.Run("location 53.57 9.97"), l => l.Contains("'UpdateGeolocation'"));
         }
 
         // Job 12
@@ -322,6 +331,9 @@ namespace DorriNex.Tests
             app.Run("js StorePassword secret");
             Assert.Contains("text: fingerprint_status Fingerprint not recognised. Try again.", app.Run("finger fail"));
             Assert.DoesNotContain(app.Run("prefs"), l => l.Contains(" EncryptedPassword="));
+            app.Run("tap cancel_button");
+            app.Run("js StorePassword \"\"");
+            Assert.Contains("text: fingerprint_status Fingerprint not recognised. Try again.", app.Run("finger ok"));
         }
 
         // Job 17

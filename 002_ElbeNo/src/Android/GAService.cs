@@ -5,7 +5,7 @@ namespace ElbeNo.Android
 {
     /// <summary>
     /// Google Analytics tracking. Nothing is sent until Initialize_NativeGAS has made the tracker,
-    /// which LoadPreferences skips when offline.
+    /// which LoadPreferences skips when offline; page tracking makes it then.
     /// </summary>
     public class GAService
     {
@@ -26,6 +26,11 @@ namespace ElbeNo.Android
                 instance = new GAService();
             }
             return instance;
+        }
+
+        public bool IsInitialized
+        {
+            get { return tracker != null; }
         }
 
         public void Initialize_NativeGAS(string code, Context context)

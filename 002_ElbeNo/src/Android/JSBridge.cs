@@ -282,7 +282,9 @@ namespace ElbeNo.Android
             WindowManagerLayoutParams layout = new WindowManagerLayoutParams();
             layout.CopyFrom(window.Attributes);
 
-            defaultBrightness = layout.ScreenBrightness;
+            // A second call keeps the brightness saved by the first, for DecreaseBrightness to restore.
+            if (layout.ScreenBrightness != 1)
+                defaultBrightness = layout.ScreenBrightness;
 
             layout.ScreenBrightness = 1;
 

@@ -6,7 +6,7 @@ using ElbeNo.Shared;
 
 namespace ElbeNo.Android
 {
-    [BroadcastReceiver(Enabled = true)]
+    [BroadcastReceiver(Enabled = true, Exported = false)]
     [IntentFilter(new[] { "com.service.obdelia.GarraBex" })]
     public class OBDELIAServiceReceiver : BroadcastReceiver
     {

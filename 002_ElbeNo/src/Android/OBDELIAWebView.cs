@@ -136,21 +136,21 @@ namespace ElbeNo.Android
 
         public override bool ShouldOverrideUrlLoading(WebView view, string url)
         {
-            if (url.ToLower().IndexOf("tel:") > -1)
+            if (url.ToLower().StartsWith("tel:"))
             {
                 global::Android.Net.Uri uri = global::Android.Net.Uri.Parse(url);
                 Intent intent = new Intent(Intent.ActionDial, uri);
                 MainActivitySettings.activityContext.StartActivity(intent);
                 return true;
             }
-            else if (url.ToLower().IndexOf("mailto:") > -1)
+            else if (url.ToLower().StartsWith("mailto:"))
             {
                 MailTo MT = MailTo.Parse(url);
                 Intent intent = new Intent(Intent.ActionSend);
                 intent.PutExtra(Intent.ExtraEmail, new string[] { MT.To });
                 intent.PutExtra(Intent.ExtraText, MT.Body);
                 intent.PutExtra(Intent.ExtraSubject, MT.Subject);
-                intent.PutExtra(Intent.ExtraCc, MT.Cc);
+                intent.PutExtra(Intent.ExtraCc, new string[] { MT.Cc });
                 intent.SetType("message/rfc822");
                 MainActivitySettings.activityContext.StartActivity(intent);
                 return true;
@@ -226,6 +226,8 @@ namespace ElbeNo.Android
         {
             base.OnDestroy();
             web_view.Destroy();
+            InAppBrowserActivitySettings.activity = null;
+            InAppBrowserActivitySettings.web_view = null;
         }
     }
 }

@@ -40,8 +40,15 @@ namespace ElbeNo.Android
                 intent = new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(app_url));
                 if (context.PackageManager.QueryIntentActivities(intent, PackageInfoFlags.MatchDefaultOnly).Count <= 0)
                 {
-                    OBDELIAWebView.ShowInAppBrowser(web_url);
-                    return;
+                    if (string.IsNullOrEmpty(web_url))
+                    {
+                        intent = context.PackageManager.GetLaunchIntentForPackage(packageId);
+                    }
+                    else
+                    {
+                        OBDELIAWebView.ShowInAppBrowser(web_url);
+                        return;
+                    }
                 }
             }
             context.StartActivity(intent);

@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Net;
+using ElbeNo.Shared;
 
 namespace ElbeNo.Android
 {
@@ -17,7 +18,14 @@ namespace ElbeNo.Android
             browserIntent = new Intent(Intent.ActionView);
             browserIntent.SetDataAndType(uri, "application/pdf");
 
-            MainActivitySettings.activityContext.StartActivity(browserIntent);
+            try
+            {
+                MainActivitySettings.activityContext.StartActivity(browserIntent);
+            }
+            catch (ActivityNotFoundException)
+            {
+                NativeMsgBox.Show("No app on this phone can open PDF files.");
+            }
         }
     }
 }

@@ -69,9 +69,8 @@ namespace ElbeNo.Shared
 
 					WebRequest request = WebRequest.Create(new Uri(this.mAPI_URI + httpPostData.Endpoint));
 
-					// ASCII turns any non-ASCII character in the body into '?', and ContentLength
-					// counts these bytes.
-					byte[] dataStream = new ASCIIEncoding().GetBytes(httpPostData.RequestBody);
+					// ContentLength counts the UTF-8 bytes of the body.
+					byte[] dataStream = Encoding.UTF8.GetBytes(httpPostData.RequestBody);
 
 					request.ContentType = httpPostData.ContentTypeAsString;
 					request.Method = httpPostData.RequestMethodAsString;
@@ -85,11 +84,10 @@ namespace ElbeNo.Shared
 					if (httpPostData.RequestMethod == RequestMethod.POST)
 					{
 						System.Console.Out.WriteLine("AzureHttpV2: GetRequestStream.");
-						Stream requestStream = request.GetRequestStream();
-
-						requestStream.Write(dataStream, 0, dataStream.Length);
-
-						requestStream.Close();
+						using (Stream requestStream = request.GetRequestStream())
+						{
+							requestStream.Write(dataStream, 0, dataStream.Length);
+						}
 					}
 
 					string output = "";
@@ -97,21 +95,32 @@ namespace ElbeNo.Shared
 					try
 					{
 						System.Console.Out.WriteLine("AzureHttpV2: GetResponse");
-						using (HttpWebResponse httpResponse = request.GetResponse() as HttpWebResponse)
+						HttpWebResponse response;
+						try
+						{
+							response = request.GetResponse() as HttpWebResponse;
+						}
+						catch (WebException wex) when (wex.Response != null)
+						{
+							// GetResponse throws on any status but success; the reply goes on to the
+							// status check below.
+							response = wex.Response as HttpWebResponse;
+						}
+						using (HttpWebResponse httpResponse = response)
 						{
 
 							if (httpResponse.StatusCode != HttpStatusCode.OK)
 							{
 								System.Console.Out.WriteLine("AzureHttpV2: StatusCodeProblem.  " + httpResponse.StatusCode.ToString() + ". " + httpResponse.StatusDescription + ". ");
 
-								// A 401 gets one retry. The token is refreshed, then
-								// IsFirstPostAttempt is cleared so that a second 401 throws
-								// instead of retrying again.
+								// A 401 gets one retry, whose reply is returned. The token is
+								// refreshed, then IsFirstPostAttempt is cleared so that a second 401
+								// throws instead of retrying again.
 								if (httpPostData.UseAccessToken && httpResponse.StatusCode == HttpStatusCode.Unauthorized && httpPostData.IsFirstPostAttempt)
 								{
 									Task.Run(async () => { await this.ResetAccessTokenAsync(); }).Wait();
 									httpPostData.IsFirstPostAttempt = false;
-									Task.Run(async () => { await this.HttpPostAsync(httpPostData); }).Wait();
+									return Task.Run(async () => { return await this.HttpPostAsync(httpPostData); }).Result;
 								}
 								else
 								{

@@ -24,12 +24,15 @@ namespace ElbeNo.Shared
             get;
             set;
         }
+
+        static EventHandler<PositionEventArgs> positionChanged;
         
 
         /// <summary>
         /// DesiredAccuracy is in metres. Listening starts only if geolocation is available, enabled
         /// and not already running. new TimeSpan(1000) is 1000 ticks, which is 0.1 ms, and a
-        /// minimum distance of 0 passes every update through.
+        /// minimum distance of 0 passes every update through. The handler of an earlier call is
+        /// replaced, so each position fires one event.
         /// </summary>
         public static void GeoStartListening()
 		{
@@ -40,7 +43,8 @@ namespace ElbeNo.Shared
 				locator.StartListeningAsync(new TimeSpan(1000), 0, false);
 			}
 
-			 locator.PositionChanged += (sender, e) =>
+			 locator.PositionChanged -= positionChanged;
+			 locator.PositionChanged += positionChanged = (sender, e) =>
             {
                 // Positions are forwarded only while listening. Each one reaches the web view as
                 // an "UpdateGeolocation" event carrying the JSON of OBDELIALocationResults.
@@ -68,9 +72,9 @@ namespace ElbeNo.Shared
 
 		public static void CheckToStartListeningOnMainViewEntering()
 		{
-            if (locator.IsListening)
+            if (!locator.IsListening)
             {
-                locator.StopListeningAsync();
+                locator.StartListeningAsync(new TimeSpan(1000), 0, false);
             }
 		}
 

@@ -631,7 +631,7 @@ namespace ElbeNo.Shared {
 
         public static void trackPageAnalytics(string pagename){
 
-            if (GAService.GetGASInstance() == null)
+            if (!GAService.GetGASInstance().IsInitialized)
             {
                 GAService.GetGASInstance().Initialize_NativeGAS(REACH_CONFIG.GoogleAnalytics.Code, MainActivitySettings.activityContext);
             }

@@ -96,7 +96,7 @@ namespace ElbeNo.Android.Libraries.TouchID
                 var cancelMessage = "Scan cancelled by user";
                 ReportScanFailure(-1, cancelMessage);
             }
-            else if (ignoreError)
+            else if (!ignoreError)
             {
                 ReportScanFailure(errMsgId, errString.ToString());
                 fullErrorMsg += " Reporting the error.";
@@ -114,7 +114,7 @@ namespace ElbeNo.Android.Libraries.TouchID
 
         public override void OnAuthenticationHelp(int helpMsgId, Java.Lang.ICharSequence helpString)
         {
-            Log.Debug(TAG, "OnAuthenticationHelp: {0}:`{1}`", helpString, helpMsgId);
+            Log.Debug(TAG, "OnAuthenticationHelp: {0}:`{1}`", helpMsgId, helpString);
             ReportScanFailure(helpMsgId, helpString.ToString());
         }
     }
@@ -208,8 +208,10 @@ namespace ElbeNo.Android.Libraries.TouchID
             {
                 try
                 {
-                    EncryptPassword(password, result.CryptoObject.Cipher);
-                    ReportSuccess();
+                    if (EncryptPassword(password, result.CryptoObject.Cipher))
+                        ReportSuccess();
+                    else
+                        ReportAuthenticationFailed();
                 }
                 catch (BadPaddingException e)
                 {
