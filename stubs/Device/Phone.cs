@@ -420,6 +420,17 @@ namespace Device
             {
                 phone.Post(() => d(state));
             }
+
+            // An async void method of the app (a receiver's OnReceive) keeps the phone busy until it has finished.
+            public override void OperationStarted()
+            {
+                Interlocked.Increment(ref phone.busy);
+            }
+
+            public override void OperationCompleted()
+            {
+                Interlocked.Decrement(ref phone.busy);
+            }
         }
 
         // Counts the app's HTTP requests that are on the network, so that WaitIdle waits for their answers.
