@@ -19,7 +19,7 @@ namespace ElbeNo.Android.Libraries
             // starting with a letter).
             FirebaseAnalytics firebaseAnalytics = FirebaseAnalytics.GetInstance(MainActivitySettings.activityContext);
             Bundle bundle = new Bundle();
-            bundle.PutString("app_name", MainActivitySettings.activityContext.PackageManager.GetApplicationLabel(MainActivitySettings.activityContext.ApplicationInfo));
+            bundle.PutString("app_name", Shared.Preferences.XamarinAppName);
             bundle.PutString("device_id", Telephony.TelephonyId(MainActivitySettings.activityContext));
             firebaseAnalytics.LogEvent(eventName, bundle);
         }
@@ -34,7 +34,7 @@ namespace ElbeNo.Android.Libraries
         {
             FirebaseAnalytics firebaseAnalytics = FirebaseAnalytics.GetInstance(MainActivitySettings.activityContext);
             Bundle bundle = new Bundle();
-            bundle.PutString("app_name", MainActivitySettings.activityContext.PackageManager.GetApplicationLabel(MainActivitySettings.activityContext.ApplicationInfo));
+            bundle.PutString("app_name", Shared.Preferences.XamarinAppName);
             bundle.PutString("device_id", Telephony.TelephonyId(MainActivitySettings.activityContext));
             // paramName is an ordinary bundle key. Passing "app_name" or "device_id" replaces the
             // value set above, because Bundle keys are unique.
@@ -54,7 +54,7 @@ namespace ElbeNo.Android.Libraries
             // event, not through a separate exception channel.
             FirebaseAnalytics firebaseAnalytics = FirebaseAnalytics.GetInstance(MainActivitySettings.activityContext);
             Bundle bundle = new Bundle();
-            bundle.PutString("app_name", MainActivitySettings.activityContext.PackageManager.GetApplicationLabel(MainActivitySettings.activityContext.ApplicationInfo));
+            bundle.PutString("app_name", Shared.Preferences.XamarinAppName);
             bundle.PutString("device_id", Telephony.TelephonyId(MainActivitySettings.activityContext));
             bundle.PutString(paramName, param);
             firebaseAnalytics.LogEvent(eventName, bundle);
