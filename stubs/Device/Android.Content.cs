@@ -24,11 +24,6 @@ namespace Android.Content
             get { return Phone.Current.Application; }
         }
 
-        public ApplicationInfo ApplicationInfo
-        {
-            get { return new ApplicationInfo { Name = Phone.Current.Application.GetType().FullName }; }
-        }
-
         public PackageManager PackageManager { get; } = new PackageManager();
 
         public string PackageName
@@ -359,7 +354,6 @@ namespace Android.Content.PM
 
     public class ApplicationInfo
     {
-        public string Name { get; set; }
     }
 
     public class PackageInfo
